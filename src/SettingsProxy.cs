@@ -55,8 +55,7 @@ namespace Ixvera.IFace.Telemetryalerteri
                 var releaseStream = mConnectionHandler.Allocate(13);
                 IntMarshaller.Encode(releaseStream.Writer, this.StubId, mConnectionHandler);
                 ByteMarshaller.Encode(releaseStream.Writer, this.mModuleId, mConnectionHandler);
-                // 3 must match SETTINGS__REMOVE_REF in the stub's switch.
-                IntMarshaller.Encode(releaseStream.Writer, 3, mConnectionHandler); // ISettingsRemoveRef
+                IntMarshaller.Encode(releaseStream.Writer, (Int32)FunctionID.SETTINGS__REMOVE_REF, mConnectionHandler);
                 // Sends the whole count at once, so the stub drops every reference this proxy
                 // held.
                 IntMarshaller.Encode(releaseStream.Writer, mReferenceCount, mConnectionHandler); // amount

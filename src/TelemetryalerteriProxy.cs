@@ -46,8 +46,7 @@ namespace Ixvera.IFace.Telemetryalerteri
                 var releaseStream = mConnectionHandler.Allocate(13);
                 IntMarshaller.Encode(releaseStream.Writer, this.StubId, mConnectionHandler);
                 ByteMarshaller.Encode(releaseStream.Writer, this.mModuleId, mConnectionHandler);
-                // 1 must match TELEMETRYALERTERI__REMOVE_REF in the stub.
-                IntMarshaller.Encode(releaseStream.Writer, 1, mConnectionHandler); // ITelemetryalerteriRemoveRef
+                IntMarshaller.Encode(releaseStream.Writer, (Int32)FunctionID.TELEMETRYALERTERI__REMOVE_REF, mConnectionHandler);
                 IntMarshaller.Encode(releaseStream.Writer, mReferenceCount, mConnectionHandler); // amount
                 var returnStream = mConnectionHandler.Send(releaseStream);
                 mConnectionHandler.Free(returnStream);
