@@ -20,8 +20,7 @@ namespace Ixvera.IFace.Telemetryalerteri
             {
                 // On the client the value must be a proxy; anything else makes the cast null and
                 // throws.
-                var int_SettingsStubId = (settings as Ixvera.Proglibs.Ipc2.IProxy).StubId;
-                toSend.Write(int_SettingsStubId);
+                toSend.Write((settings as Ixvera.Proglibs.Ipc2.IProxy).StubId);
                 return;
             }
             // The server reuses an existing stub for the same object, so repeated sends yield the

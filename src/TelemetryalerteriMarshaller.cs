@@ -18,8 +18,7 @@ namespace Ixvera.IFace.Telemetryalerteri
             if (!ch.IsServer)
             {
                 // The client can only send back a proxy it already holds.
-                var int_TelemetryalerteriStubId = (telemetryalerteri as Ixvera.Proglibs.Ipc2.IProxy).StubId;
-                toSend.Write(int_TelemetryalerteriStubId);
+                toSend.Write((telemetryalerteri as Ixvera.Proglibs.Ipc2.IProxy).StubId);
                 return;
             }
             // The server makes or reuses the stub for this instance and writes its id.
