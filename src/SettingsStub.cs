@@ -110,9 +110,8 @@ namespace Ixvera.IFace.Telemetryalerteri
                 // Call the requested function, based on what we find in the message.
                  Instance.SetSetting(items);
                 // Allocate a buffer in which to send our response.
-                Int32 _bs__messageSize = 0;
                 // A zero-length reply serves only to acknowledge a void call.
-                _responseBuffer = ch.Allocate(_bs__messageSize);
+                _responseBuffer = ch.Allocate(0);
             }
             break;
             case FunctionID.SETTINGS_GET_POSSIBLE_VALUES:
