@@ -67,17 +67,17 @@ namespace Ixvera.IFace.Telemetryalerteri
             dependencies.Add("telemetryalerteri");
             ConnectionHandler ch = sInstance.ConnectImpl("TELEMETRYALERTERI", host, dependencies);
             // 9 bytes is just a header; the connect call has no arguments.
-            ByteStream asyncBuffer = ch.Allocate(9);
+            ByteStream connectRequest = ch.Allocate(9);
             // Stub id 0 addresses the root service object before any id is known.
-            IntMarshaller.Encode(asyncBuffer.Writer, 0, ch);
-            ByteMarshaller.Encode(asyncBuffer.Writer, (byte)0 /*module ID*/, ch);
-            IntMarshaller.Encode(asyncBuffer.Writer, (int)FunctionID.TELEMETRYALERTERI__CONNECT, ch);
+            IntMarshaller.Encode(connectRequest.Writer, 0, ch);
+            ByteMarshaller.Encode(connectRequest.Writer, (byte)0 /*module ID*/, ch);
+            IntMarshaller.Encode(connectRequest.Writer, (int)FunctionID.TELEMETRYALERTERI__CONNECT, ch);
             // The reply holds the root stub id, followed by the server version string.
-            ByteStream asyncBufferReply = ch.Send(asyncBuffer, true);
-            ITelemetryalerteri p = TelemetryalerteriMarshaller.Decode(asyncBufferReply.Reader, ch, brokers);
+            ByteStream connectReply = ch.Send(connectRequest, true);
+            ITelemetryalerteri p = TelemetryalerteriMarshaller.Decode(connectReply.Reader, ch, brokers);
             // Read after the service reference, in the order the stub wrote them.
-            string serverVersion = StringMarshaller.Decode(asyncBufferReply.Reader, ch);
-            ch.Free(asyncBufferReply);
+            string serverVersion = StringMarshaller.Decode(connectReply.Reader, ch);
+            ch.Free(connectReply);
             // A version mismatch is only asserted; the proxy is still returned.
             Dus.Assert(serverVersion == CLIENT_VERSION, "Server version differs from client version (" + serverVersion + " != " + CLIENT_VERSION + ")");
             return p;
